@@ -1,0 +1,6 @@
+namespace Augmented.API.Dto;
+
+/// <summary>
+/// Wraps the current application phase so it travels as a record with value equality.
+/// </summary>
+public record AppPhaseState(EAppPhase Phase);

@@ -1,0 +1,15 @@
+namespace Augmented.API.Dto;
+
+public static class ETyreCompoundExtensions
+{
+    public const int CompoundsCount = 5;
+
+    /// <summary>
+    /// Relies on enum order: every compound up to GenericHard counts as dry.
+    /// </summary>
+    public static bool IsDry(this ETyreCompound compound) => compound <= ETyreCompound.GenericHard;
+    /// <summary>
+    /// Only intermediates and full wets count as wet.
+    /// </summary>
+    public static bool IsWet(this ETyreCompound compound) => compound == ETyreCompound.GenericIntermediate || compound == ETyreCompound.GenericFullWet;
+}
