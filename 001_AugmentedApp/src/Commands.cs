@@ -20,7 +20,7 @@ public sealed class HostCommands
     {
         switch (command)
         {
-            case EHostCommand.CheckAgain:
+            case EHostCommand.Retry:
                 _bootstrap.Retry();
                 break;
             case EHostCommand.DownloadUpdate:

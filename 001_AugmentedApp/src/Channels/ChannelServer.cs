@@ -2,6 +2,7 @@ using Augmented.API;
 using Augmented.API.Dto;
 using Augmented.App.Telemetry;
 using Microsoft.Extensions.Logging;
+using AppInfo = Augmented.API.Dto.AppInfo;
 
 namespace Augmented.App.Channels;
 
@@ -149,7 +150,7 @@ public sealed class ChannelServer
         return value switch
         {
             EChannel.AppPhase => new AppPhaseState(_bootstrap.Phase),
-            EChannel.AppInfo => ReadAppInfo(),
+            EChannel.App => ReadAppInfo(),
             _ => throw new InvalidOperationException($"Channel '{name}' is not the app's to answer: it is read from the server."),
         };
     }

@@ -5,11 +5,11 @@ public static class ETyreCompoundExtensions
     public const int CompoundsCount = 5;
 
     /// <summary>
-    /// Relies on enum order: every compound up to GenericHard counts as dry.
+    /// Relies on enum order: every compound up to Hard counts as dry.
     /// </summary>
-    public static bool IsDry(this ETyreCompound compound) => compound <= ETyreCompound.GenericHard;
+    public static bool IsDry(this ETyreCompound compound) => compound <= ETyreCompound.Hard;
     /// <summary>
     /// Only intermediates and full wets count as wet.
     /// </summary>
-    public static bool IsWet(this ETyreCompound compound) => compound == ETyreCompound.GenericIntermediate || compound == ETyreCompound.GenericFullWet;
+    public static bool IsWet(this ETyreCompound compound) => compound == ETyreCompound.Intermediate || compound == ETyreCompound.Wet;
 }
