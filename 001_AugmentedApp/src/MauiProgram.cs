@@ -96,7 +96,7 @@ public static class MauiProgram
     {
         // A missing, relative or malformed value fails startup here, before the app is built,
         // rather than when the page is first loaded.
-        if (!Uri.TryCreate(configuration["App:WebUrl"], UriKind.Absolute, out var webUrl))
+        if (!Uri.TryCreate(configuration[AppShellSettings.WebUrl], UriKind.Absolute, out var webUrl))
         {
             throw new InvalidOperationException("App:WebUrl is not set to the URL of the app's page.");
         }

@@ -36,6 +36,10 @@ public abstract class AppHarness : IAsyncLifetime
     get { lock (Output) return _screen.ToString(); }
   }
 
+  /// <summary>The last line the head printed that starts with <paramref name="prefix"/>.</summary>
+  protected string LastLine(string prefix) =>
+    Printed.Split(Environment.NewLine).Last(line => line.StartsWith(prefix, StringComparison.Ordinal));
+
   protected static int FreePort()
   {
     var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -35,7 +35,7 @@ public class AppJobTests : AppHarness
     (_, string url) = await StartServerAsync(port: port);
     await head.RunAsync("retry");
 
-    Assert.EndsWith($"screen: page: {url}{Environment.NewLine}", Printed);
+    Assert.Equal($"screen: page: {url}", LastLine("screen:"));
   }
 
   [Fact]
@@ -50,7 +50,7 @@ public class AppJobTests : AppHarness
     await head.RunAsync("popup ftp://example.org/file");
     await head.RunAsync("link file:///etc/passwd");
 
-    Assert.EndsWith($"screen: page: {url}?view=laps{Environment.NewLine}", Printed);
+    Assert.Equal($"screen: page: {url}?view=laps", LastLine("screen:"));
     Assert.Equal(["browser: https://example.com/news", "browser: https://example.org/standings"],
       Printed.Split(Environment.NewLine).Where(line => line.StartsWith("browser:")));
   }
@@ -64,7 +64,7 @@ public class AppJobTests : AppHarness
     await head.RunAsync($"send {url}api/auth2");
     await head.RunAsync($"send {url.Replace("127.0.0.1", "localhost")}api/auth2");
 
-    string signed = Printed.Split(Environment.NewLine).Single(line => line.StartsWith("response: 200 "));
+    string signed = LastLine("response: 200 ");
     var headers = JsonSerializer.Deserialize<Dictionary<string, string>>(signed["response: 200 ".Length..])!;
     Assert.Equal(new AppInstallation().Id, headers[InstallationSignInHeaders.Installation]);
     Assert.True(InstallationSignature.Verify(AppKey.Read(), headers[InstallationSignInHeaders.Nonce],
@@ -99,8 +99,7 @@ public class AppJobTests : AppHarness
     await WaitForAsync($"browser: {url}download/augmented-9.0.0.msix");
     await head.RunAsync("""post {"id":3,"command":"continueWithCurrentVersion"}""");
 
-    Assert.EndsWith("""{"channel":"appPhase","payload":{"phase":"ready"},"type":"push"}""",
-      Printed.Split(Environment.NewLine).Last(line => line.StartsWith("page <- {\"channel\"")));
+    Assert.Equal("""page <- {"channel":"appPhase","payload":{"phase":"ready"},"type":"push"}""", LastLine("page <- {\"channel\""));
   }
 
   [Fact]
@@ -117,7 +116,7 @@ public class AppJobTests : AppHarness
 
     await StartHeadAsync(url);
 
-    Assert.EndsWith("window: 1200 x 1050 at 192, 30", Printed.Split(Environment.NewLine).Last(line => line.StartsWith("window:")));
+    Assert.Equal("window: 1200 x 1050 at 192, 30", LastLine("window:"));
     Assert.Equal(2, JsonDocument.Parse(File.ReadAllText(AppPaths.WindowPreferencesFile)).RootElement.GetProperty("monitors").GetArrayLength());
   }
 

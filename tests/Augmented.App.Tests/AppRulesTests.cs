@@ -136,7 +136,7 @@ public class AppRulesTests : AppHarness
     await StartHeadAsync(url, 1920, 1080, 2);
 
     Assert.False(File.Exists(AppPaths.WindowPreferencesFile));
-    Assert.EndsWith("window: 960 x 540 at 0, 0", Printed.Split(Environment.NewLine).Last(line => line.StartsWith("window:")));
+    Assert.Equal("window: 960 x 540 at 0, 0", LastLine("window:"));
   }
 
   [Fact]
