@@ -30,9 +30,18 @@ public static class FileLoggerExtensions
     }
 }
 
-internal sealed class FileLoggerProvider(FileLoggerOptions options) : ILoggerProvider
+internal sealed class FileLoggerProvider : ILoggerProvider
 {
     private readonly Lock _gate = new();
+    private readonly string[] _paths;
+
+    public FileLoggerProvider(FileLoggerOptions options)
+    {
+        // Each file's path and folder are settled once, not on every entry.
+        _paths = [.. options.Files.Select(file => Path.Combine(options.RootPath, file.Path))];
+        foreach (string path in _paths)
+            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+    }
 
     public ILogger CreateLogger(string categoryName) => new FileLogger(this, categoryName);
 
@@ -42,12 +51,8 @@ internal sealed class FileLoggerProvider(FileLoggerOptions options) : ILoggerPro
     {
         lock (_gate)
         {
-            foreach (LogFileOptions file in options.Files)
-            {
-                string path = Path.Combine(options.RootPath, file.Path);
-                Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+            foreach (string path in _paths)
                 System.IO.File.AppendAllText(path, entry);
-            }
         }
     }
 

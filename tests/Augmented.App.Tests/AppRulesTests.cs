@@ -81,9 +81,11 @@ public class AppRulesTests : AppHarness
     [InlineData(false)]
     public async Task A_refused_or_failing_challenge_gives_no_sign_in_headers(bool refused)
     {
-        await using var bare = WebApplication.Create(["--urls", "http://127.0.0.1:0"]);
-        await bare.StartAsync();
-        string url = refused ? bare.Urls.Single() : $"http://127.0.0.1:{FreePort()}";
+        // Refused: a server with no challenge to give answers 404. Failing: nothing listens.
+        string url = $"http://127.0.0.1:{FreePort()}";
+        await using var bare = WebApplication.Create(["--urls", url]);
+        if (refused)
+            await bare.StartAsync();
         var signIn = new InstallationSignIn(new AppOrigin(new Uri(url)), new AppInstallation(), NullLogger.Instance);
 
         Assert.Empty(await signIn.HeadersAsync(CancellationToken.None));
