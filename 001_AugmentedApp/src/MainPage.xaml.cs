@@ -5,7 +5,7 @@ using Augmented.API;
 using Microsoft.Extensions.Logging;
 using WebView2 = Microsoft.UI.Xaml.Controls.WebView2;
 using CoreWebView2 = Microsoft.Web.WebView2.Core.CoreWebView2;
-using CoreWebView2Deferral = Windows.Foundation.Deferral;
+using CoreWebView2Deferral = Microsoft.Web.WebView2.Core.CoreWebView2Deferral;
 using CoreWebView2NavigationCompletedEventArgs = Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs;
 using CoreWebView2NavigationStartingEventArgs = Microsoft.Web.WebView2.Core.CoreWebView2NavigationStartingEventArgs;
 using CoreWebView2NewWindowRequestedEventArgs = Microsoft.Web.WebView2.Core.CoreWebView2NewWindowRequestedEventArgs;

@@ -14,12 +14,6 @@ namespace Windows.Foundation
 {
     /// <summary>The WinRT event delegate: a typed sender and typed arguments.</summary>
     public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
-
-    /// <summary>Holds an operation open until <see cref="Complete"/> is called.</summary>
-    public sealed class Deferral(Action completed)
-    {
-        public void Complete() => completed();
-    }
 }
 
 namespace Microsoft.UI
@@ -207,10 +201,16 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>Completes once the handler is done with the request: at once, or when its deferral completes.</summary>
         internal Task Deferred => _deferred ? _completed.Task : Task.CompletedTask;
 
-        public Deferral GetDeferral()
+        public CoreWebView2Deferral GetDeferral()
         {
             _deferred = true;
-            return new Deferral(() => _completed.TrySetResult());
+            return new CoreWebView2Deferral(() => _completed.TrySetResult());
         }
+    }
+
+    /// <summary>Holds a request open until <see cref="Complete"/> is called.</summary>
+    public sealed class CoreWebView2Deferral(Action completed)
+    {
+        public void Complete() => completed();
     }
 }
