@@ -38,19 +38,7 @@ public sealed class AppBootstrap
     /// <summary>
     /// Loads, as the app's window opens.
     /// </summary>
-    public Task StartAsync() => LoadAsync();
-
-    /// <summary>
-    /// Loads again, after a failed start or to check for an update anew.
-    /// </summary>
-    public void Retry() => _ = StartAsync();
-
-    /// <summary>
-    /// Declines the offered update and lets the app go on.
-    /// </summary>
-    public void ContinueWithCurrentVersion() => SetPhase(EAppPhase.Ready);
-
-    private async Task LoadAsync()
+    public async Task StartAsync()
     {
         try
         {
@@ -76,6 +64,16 @@ public sealed class AppBootstrap
             SetPhase(EAppPhase.LoadFailed);
         }
     }
+
+    /// <summary>
+    /// Loads again, after a failed start or to check for an update anew.
+    /// </summary>
+    public void Retry() => _ = StartAsync();
+
+    /// <summary>
+    /// Declines the offered update and lets the app go on.
+    /// </summary>
+    public void ContinueWithCurrentVersion() => SetPhase(EAppPhase.Ready);
 
     private void SetPhase(EAppPhase phase)
     {
