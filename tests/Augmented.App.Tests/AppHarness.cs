@@ -21,6 +21,12 @@ public abstract class AppHarness : IAsyncLifetime
     private readonly List<WebApplication> _servers = [];
     private readonly string _dataRoot = Directory.CreateTempSubdirectory("augmented-").FullName;
 
+    // Application Insights keeps what it could not send under the temp folder and sends it first on
+    // a later run, to the dead server of an earlier one, backing off from the new report too. Each
+    // run of these tests gets a temp folder of its own.
+    static AppHarness() =>
+        Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateTempSubdirectory("augmented-run-").FullName);
+
     protected AppHarness()
     {
         // Where LocalApplicationData lies on Linux, and so the app's data folder.
