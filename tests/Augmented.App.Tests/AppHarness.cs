@@ -81,11 +81,11 @@ public abstract class AppHarness : IAsyncLifetime
         return head;
     }
 
-    /// <summary>Waits for the app's start to have checked for an update.</summary>
-    protected static async Task WaitForReadyAsync(Head head)
+    /// <summary>Waits for the app's start to reach <paramref name="phase"/>.</summary>
+    protected static async Task WaitForPhaseAsync(Head head, EAppPhase phase)
     {
         var bootstrap = head.App.Services.GetRequiredService<AppBootstrap>();
-        for (int attempt = 0; attempt < 200 && bootstrap.Phase != EAppPhase.Ready; attempt++)
+        for (int attempt = 0; attempt < 200 && bootstrap.Phase != phase; attempt++)
             await Task.Delay(50);
     }
 

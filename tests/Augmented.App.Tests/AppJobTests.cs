@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Augmented.API;
+using Augmented.API.Dto;
 using Augmented.App.Auth;
 using Augmented.App.Hosting;
 using Augmented.App.Telemetry;
@@ -77,7 +78,7 @@ public class AppJobTests : AppHarness
     {
         (_, string url) = await StartServerAsync();
         var head = await StartHeadAsync(url);
-        await WaitForReadyAsync(head);
+        await WaitForPhaseAsync(head, EAppPhase.Ready);
 
         await head.RunAsync("""post {"id":1,"channel":"appPhase"}""");
         await head.RunAsync("""post {"id":2,"channel":"app"}""");
@@ -92,13 +93,16 @@ public class AppJobTests : AppHarness
     {
         (_, string url) = await StartServerAsync(latestVersion: "9.0.0");
         var head = await StartHeadAsync(url);
+        await WaitForPhaseAsync(head, EAppPhase.UpdateAvailable);
 
+        // The start's own check has ended, so what follows answers the retry alone.
         await head.RunAsync("""post {"id":1,"command":"retry"}""");
-        await WaitForAsync("""page <- {"channel":"appPhase","payload":{"phase":"updateAvailable"},"type":"push"}""");
+        await WaitForPhaseAsync(head, EAppPhase.UpdateAvailable);
         await head.RunAsync("""post {"id":2,"command":"downloadUpdate"}""");
         await WaitForAsync($"browser: {url}download/augmented-9.0.0.msix");
         await head.RunAsync("""post {"id":3,"command":"continueWithCurrentVersion"}""");
 
+        Assert.Contains("""page <- {"channel":"appPhase","payload":{"phase":"loading"},"type":"push"}""", Printed);
         Assert.Equal("""page <- {"channel":"appPhase","payload":{"phase":"ready"},"type":"push"}""", LastLine("page <- {\"channel\""));
     }
 

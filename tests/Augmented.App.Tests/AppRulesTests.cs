@@ -45,7 +45,7 @@ public class AppRulesTests : AppHarness
     {
         (_, string url) = await StartServerAsync();
         var head = await StartHeadAsync(url);
-        await WaitForReadyAsync(head);
+        await WaitForPhaseAsync(head, EAppPhase.Ready);
         int before = Printed.Length;
 
         await head.RunAsync("""post {"id":0,"channel":"app"}""");
