@@ -23,7 +23,7 @@ sealed internal class InstallationSignIn
         UseCookies = false,
         AllowAutoRedirect = false,
     })
-    { Timeout = System.TimeSpan.FromSeconds(10) };
+    { Timeout = TimeSpan.FromSeconds(10) };
 
     public InstallationSignIn(
         AppOrigin _origin,
@@ -57,10 +57,10 @@ sealed internal class InstallationSignIn
             // headers, so all three must come from this one challenge.
             return
             [
-                new KeyValuePair<string, string>("X-Augmented-Nonce", challenge.Nonce),
-                new KeyValuePair<string, string>("X-Augmented-Installation", installation.Id),
+                new KeyValuePair<string, string>(InstallationSignInHeaders.Nonce, challenge.Nonce),
+                new KeyValuePair<string, string>(InstallationSignInHeaders.Installation, installation.Id),
                 new KeyValuePair<string, string>(
-                    "X-Augmented-Signature",
+                    InstallationSignInHeaders.Signature,
                     InstallationSignature.Sign(AppKey.Read(), challenge.Nonce, installation.Id)
                 ),
             ];
