@@ -89,9 +89,7 @@ public partial class MainPage : ContentPage
 
     private void OnWebViewFailed(Exception ex)
     {
-#pragma warning disable MA0078
         MainPageLog.WebViewFailed(_logger, ex);
-#pragma warning restore MA0078
         LoadingOverlay.IsVisible = false;
         OfflineOverlay.IsVisible = true;
     }
@@ -135,9 +133,7 @@ public partial class MainPage : ContentPage
         if (isCancelled)
             return;
 
-#pragma warning disable MA0078
         MainPageLog.PageUnreachable(_logger, status);
-#pragma warning restore MA0078
         LoadingOverlay.IsVisible = false;
         OfflineOverlay.IsVisible = true;
     }
@@ -157,11 +153,9 @@ public partial class MainPage : ContentPage
         }
         catch (Exception ex)
         {
-#pragma warning disable MA0078
             // Only scheme and authority are logged, so paths and query strings stay out of the
             // log.
             MainPageLog.OpenInBrowserFailed(_logger, ex, uri.GetLeftPart(UriPartial.Authority));
-#pragma warning restore MA0078
         }
     }
 
